@@ -1,5 +1,5 @@
 // A root folder made for one test: Global.config, MASTER/Local.config, Input and Output, set as
-// GlobalVariables.Instance.ConfigPath. Tests share that static, so they run one at a time.
+// GlobalVariables.Instance.ConfigPath, with the queue store inside it. Tests share that static, so they run one at a time.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,7 @@ namespace MidalinWRS.Tests
                 { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
                 { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "1" } });
             GlobalVariables.Instance.ConfigPath = Path;
+            Environment.SetEnvironmentVariable("MSMQ_STORE_PATH", Path + "queues");
         }
 
         public void WriteConfig(string name, IDictionary<string, string> settings)
