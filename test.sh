@@ -4,11 +4,13 @@ set -euo pipefail
 cd "$(dirname "$0")"
 need=""
 command -v mono >/dev/null || need="$need mono-complete"
+command -v pg_ctlcluster >/dev/null || need="$need postgresql"
 if [ -n "$need" ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need
 fi
 dotnet build MidalinWRS.slnx
+bash 004_MidalinWRSDAO/sql/create-db.sh wrstest
 export MONO_IOMAP=all
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/MidalinWRS.Tests/bin/Debug/net48/MidalinWRS.Tests.dll

@@ -28,6 +28,28 @@ namespace MidalinWRS.Tests
             Environment.SetEnvironmentVariable("MSMQ_STORE_PATH", Path + "queues");
         }
 
+        /// <summary>
+        /// A root whose settings reach the test database and allow the tenancy ACME; extra
+        /// settings are added or replace these.
+        /// </summary>
+        public static TestRoot WithDatabase(IDictionary<string, string> extra = null)
+        {
+            Dictionary<string, string> global = new Dictionary<string, string> {
+                { "VRSDbType", "ORACLE" }, { "VRSDbDataSource", "127.0.0.1:5432/wrstest" },
+                { "VRSDbUserID", "wrs" }, { "VRSDbPassword", "wrs" }, { "WRSTenancies", "ACME" },
+                { "InQueueName", @".\private$\wrsin" }, { "ProcessingQueueName", @".\private$\wrsproc" },
+                { "MaxMessageRun", "3" }, { "RunAfterInHour", "0" }, { "ExpireMessageInHour", "24" },
+                { "WRSServiceProcessName", "no-such-process" } };
+            if (extra != null)
+                foreach (KeyValuePair<string, string> s in extra)
+                    global[s.Key] = s.Value;
+            TestRoot root = new TestRoot(global);
+            root.WriteConfig("ACME/Local.config", new Dictionary<string, string> {
+                { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
+                { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "1" } });
+            return root;
+        }
+
         public void WriteConfig(string name, IDictionary<string, string> settings)
         {
             StringBuilder xml = new StringBuilder("<appSettings>\n");
