@@ -66,6 +66,7 @@ namespace Midalin.WRS.ThreadHelper
 		//single method to kick all this off
 		public static void StartMonitor()
 		{
+			GC.KeepAlive( _instance );
 		}
 	}
 }

@@ -17,7 +17,7 @@ using Midalin.WRS.DAO;
 using Midalin.WRS.Helper;
 using Midalin.WRS.Helper.Data;
 using Midalin.WRS.Helper.OfficeAutomation;
-using ThreadPool;
+using static Midalin.WRS.ThreadHelper.ThreadPool;
 
 namespace Midalin.WRS.ThreadHelper
 {

@@ -11,7 +11,7 @@ using System.Messaging;
 using Midalin.WRS.DAO;
 using Midalin.WRS.Helper;
 using Midalin.WRS.Helper.Data;
-using ThreadPool;
+using static Midalin.WRS.ThreadHelper.ThreadPool;
 using log4net.Core;
 using log4net;
 

@@ -14,7 +14,7 @@ using Midalin.WRS.Helper;
 using Midalin.WRS.Helper.Data;
 using log4net.Core;
 using log4net;
-using ThreadPool;
+using static Midalin.WRS.ThreadHelper.ThreadPool;
 
 namespace Midalin.WRS.ThreadHelper
 {

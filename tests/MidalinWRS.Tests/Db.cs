@@ -47,7 +47,7 @@ namespace MidalinWRS.Tests
                 "VALUES (@p0, @p1, 1, @p2, 'PDF', 0, @p3, 'EN', '2')", id, revision, revisionName, new DateTime(2026, 3, 5, 9, 0, 0));
             Scalar("INSERT INTO TBL_RG_REPORT_XML VALUES (@p0, @p1, 1, @p2, @p3)", id, revision, Encoding.UTF8.GetBytes(StyleXml), Encoding.UTF8.GetBytes(DataXml));
             if (definitionCode != null)
-                Scalar("INSERT INTO TBL_REPORT_DEFINITION VALUES (9, 1, 'PDF', @p0)", definitionCode);
+                Scalar("INSERT INTO TBL_REPORT_DEFINITION VALUES (9, 1, 'PDF', @p0) ON CONFLICT DO NOTHING", definitionCode);
         }
 
         public static string Status(int id)

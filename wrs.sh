@@ -1,0 +1,28 @@
+#!/usr/bin/env bash
+# Starts or stops the WRS service: MidalinWRSService.exe under Mono's mono-service, with the root
+# folder WRSRoot/ and the PostgreSQL database wrs (made with the sample report when missing).
+# Its log goes to MidalinWRSService/bin/Debug/net48/MidalinWRSService.log. Run as root.
+set -euo pipefail
+cd "$(dirname "$0")"
+bin=MidalinWRSService/bin/Debug/net48
+lock=$PWD/WRSRoot/MidalinWRSService.lock
+case "${1:-}" in
+  start)
+    dotnet build MidalinWRS.slnx
+    pg_ctlcluster 15 main start 2>/dev/null || true
+    if ! su postgres -c "psql -lqt" | cut -d'|' -f1 | grep -qw wrs; then
+      bash 004_MidalinWRSDAO/sql/create-db.sh wrs
+      PGPASSWORD=wrs psql -q -h 127.0.0.1 -U wrs -d wrs -f 004_MidalinWRSDAO/sql/sample.sql
+    fi
+    MONO_IOMAP=all mono-service -l:"$lock" -d:"$bin" -m:MidalinWRSService MidalinWRSService.exe
+    ;;
+  stop)
+    pid=$(cat "$lock")
+    kill "$pid"
+    while kill -0 "$pid" 2>/dev/null; do sleep 0.2; done
+    ;;
+  *)
+    echo "usage: bash wrs.sh start|stop" >&2
+    exit 2
+    ;;
+esac
