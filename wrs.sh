@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
 # Starts or stops the WRS service: MidalinWRSService.exe under Mono's mono-service, with the root
 # folder WRSRoot/ and the PostgreSQL database wrs (made with the sample report when missing).
+# Mono names every process it runs after its own binary, so mono-service runs here from a copy of
+# that binary named MidalinWRSService: the process name that WRSServiceProcessName gives.
 # Its log goes to MidalinWRSService/bin/Debug/net48/MidalinWRSService.log. Run as root.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -14,7 +16,9 @@ case "${1:-}" in
       bash 004_MidalinWRSDAO/sql/create-db.sh wrs
       PGPASSWORD=wrs psql -q -h 127.0.0.1 -U wrs -d wrs -f 004_MidalinWRSDAO/sql/sample.sql
     fi
-    MONO_IOMAP=all mono-service -l:"$lock" -d:"$bin" -m:MidalinWRSService MidalinWRSService.exe
+    cp "$(readlink -f "$(command -v mono)")" "$bin/MidalinWRSService"
+    MONO_IOMAP=all setsid "$bin/MidalinWRSService" /usr/lib/mono/4.5/mono-service.exe \
+      -l:"$lock" -d:"$bin" -m:MidalinWRSService MidalinWRSService.exe </dev/null >/dev/null 2>&1 &
     ;;
   stop)
     pid=$(cat "$lock")

@@ -39,7 +39,12 @@ namespace Midalin.WRS.Helper
 
     public static void ConvertAndFile(ReportDetails reportDetails, GeneralDAO dao)
     {
-      string outFile=Path.Combine(reportDetails.RootFolder,reportDetails.ReportName+"_"+reportDetails.ReportId+"."+reportDetails.OutputFormat.ToLowerInvariant());
+      // The report name becomes the output file's name, so a name that has the extension already
+      // keeps it as it is.
+      string fileName=reportDetails.ReportName;
+      string extension="."+reportDetails.OutputFormat.ToLowerInvariant();
+      if(!fileName.EndsWith(extension)) fileName+=extension;
+      string outFile=Path.Combine(reportDetails.RootFolder,fileName);
       File.Delete(outFile);
       File.Move(BasicPath(reportDetails),outFile);
       reportDetails.OutFilePath=outFile;

@@ -15,9 +15,14 @@ namespace MidalinWRS.Tests
     {
         public readonly string Path;
 
-        public TestRoot(IDictionary<string, string> global)
+        /// <summary>
+        /// A new folder, or the one given made anew.
+        /// </summary>
+        public TestRoot(IDictionary<string, string> global, string path = null)
         {
-            Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "wrstest-" + Guid.NewGuid().ToString("N")) + System.IO.Path.DirectorySeparatorChar;
+            Path = path ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "wrstest-" + Guid.NewGuid().ToString("N")) + System.IO.Path.DirectorySeparatorChar;
+            if (Directory.Exists(Path))
+                Directory.Delete(Path, true);
             Directory.CreateDirectory(Path + "Input");
             Directory.CreateDirectory(Path + "Output");
             WriteConfig("Global.config", global);
@@ -32,7 +37,7 @@ namespace MidalinWRS.Tests
         /// A root whose settings reach the test database and allow the tenancy ACME; extra
         /// settings are added or replace these.
         /// </summary>
-        public static TestRoot WithDatabase(IDictionary<string, string> extra = null)
+        public static TestRoot WithDatabase(IDictionary<string, string> extra = null, string path = null)
         {
             Dictionary<string, string> global = new Dictionary<string, string> {
                 { "VRSDbType", "ORACLE" }, { "VRSDbDataSource", "127.0.0.1:5432/wrstest" },
@@ -43,7 +48,7 @@ namespace MidalinWRS.Tests
             if (extra != null)
                 foreach (KeyValuePair<string, string> s in extra)
                     global[s.Key] = s.Value;
-            TestRoot root = new TestRoot(global);
+            TestRoot root = new TestRoot(global, path);
             root.WriteConfig("ACME/Local.config", new Dictionary<string, string> {
                 { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
                 { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "1" } });

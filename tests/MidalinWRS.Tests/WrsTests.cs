@@ -39,7 +39,7 @@ namespace MidalinWRS.Tests
             TestRoot root = TestRoot.WithDatabase();
             Db.Reset();
             foreach (int id in new[] { 50, 51, 52, 54 })
-                Db.AddReport(id, 1, "Sales", "SALES");
+                Db.AddReport(id, 1, "Sales" + id, "SALES");
             Db.AddReport(53, 1, "Sales", "SALES");
             Db.Scalar("DELETE FROM TBL_RG_REPORT_XML WHERE REPORT_INSTANCE_ID = @p0", 53);
             File.WriteAllText(root.Path + "Input/old.restart", "");
@@ -60,8 +60,8 @@ namespace MidalinWRS.Tests
                 WaitFor(() => MSMQHelper.GetQueueRef("InQueueName").GetAllMessages().Length == 0
                     && MSMQHelper.GetQueueRef("ProcessingQueueName").GetAllMessages().Length == 0);
 
-                Assert.Equal("Sales_52.pdf", Db.Scalar("SELECT REPORT_NAME_NM FROM TBL_RG_REPORT_INSTANCE WHERE REPORT_INSTANCE_ID = @p0", 52));
-                Assert.True(File.Exists(root.Path + "Output/Sales_52.pdf"));
+                Assert.Equal("Sales52.pdf", Db.Scalar("SELECT REPORT_NAME_NM FROM TBL_RG_REPORT_INSTANCE WHERE REPORT_INSTANCE_ID = @p0", 52));
+                Assert.True(File.Exists(root.Path + "Output/Sales52.pdf"));
                 Assert.Equal(new[] { "WRS Rendering Started", "Document Creation Completed", "WRS Rendering Completed" },
                     Messages(52));
                 Assert.Equal(3, Count("SELECT COUNT(*) FROM TBL_RG_REPORT_ERROR_LOG WHERE REPORT_INSTANCE_ID = 53 AND RPT_GEN_MSG_TX = @p0", "WRS Rendering Aborted. Resubmitting."));

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Midalin.WRS.WRSRequestListener.Global" Language="C#" %>
