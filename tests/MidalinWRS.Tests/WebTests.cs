@@ -13,20 +13,10 @@ namespace MidalinWRS.Tests
     public class WebTests
     {
         /// <summary>
-        /// The root folder of every test here: the service reads FrameworkPath and EXELocation
-        /// from this test assembly's configuration, which Mono reads once, so they are written
-        /// once, before the first service is made.
+        /// The root folder of every test here, which the service reads from this test assembly's
+        /// configuration.
         /// </summary>
-        private static readonly string WebRoot = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "wrstest-web") + System.IO.Path.DirectorySeparatorChar;
-
-        static WebTests()
-        {
-            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            config.AppSettings.Settings["FrameworkPath"].Value = WebRoot;
-            config.AppSettings.Settings["EXELocation"].Value = WebRoot + "MidalinWRSService.exe";
-            config.Save();
-            ConfigurationManager.RefreshSection("appSettings");
-        }
+        private static readonly string WebRoot = ConfigurationManager.AppSettings["FrameworkPath"];
 
         /// <summary>
         /// The service as the host makes it, on a new root with the WRS process "running".
