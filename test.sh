@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 need=""
 command -v mono >/dev/null || need="$need mono-complete"
-command -v pg_ctlcluster >/dev/null || need="$need postgresql"
+ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1 || need="$need postgresql"
 if [ -n "$need" ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need

@@ -23,11 +23,6 @@ namespace System.Messaging
         public IAsyncResult AsyncResult { get; private set; }
     }
 
-    public class MessageQueueException : Exception
-    {
-        public MessageQueueException(string message) : base(message) { }
-    }
-
     internal class QueueAsyncResult : IAsyncResult
     {
         private readonly ManualResetEvent _done = new ManualResetEvent(false);

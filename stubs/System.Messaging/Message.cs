@@ -12,10 +12,6 @@ namespace System.Messaging
         internal readonly string TakenFile;
         internal readonly string OriginalFile;
 
-        public Message()
-        {
-        }
-
         public Message(object body)
         {
             _body = body;

@@ -40,8 +40,6 @@ namespace System.Messaging
 
         public static MessageQueue Create(string path)
         {
-            if (Exists(path))
-                throw new MessageQueueException("A queue with the same path name already exists.");
             Directory.CreateDirectory(FolderOf(path));
             return new MessageQueue(path);
         }

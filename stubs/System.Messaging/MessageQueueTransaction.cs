@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace System.Messaging
 {
-    public class MessageQueueTransaction : IDisposable
+    public class MessageQueueTransaction
     {
         private readonly List<Message> _received = new List<Message>();
 
@@ -35,11 +35,6 @@ namespace System.Messaging
             foreach (Message msg in _received)
                 MessageQueue.Finish(msg, remove);
             _received.Clear();
-        }
-
-        public void Dispose()
-        {
-            Abort();
         }
     }
 }
