@@ -1,5 +1,6 @@
 // Direct access to the test database (wrstest, made by test.sh) to set up rows and read results.
 using System;
+using System.Collections.Generic;
 using System.Text;
 using Npgsql;
 
@@ -18,13 +19,30 @@ namespace MidalinWRS.Tests
             return cmd;
         }
 
+        private static NpgsqlConnection Open()
+        {
+            NpgsqlConnection conn = new NpgsqlConnection("Host=127.0.0.1;Database=wrstest;Username=wrs;Password=wrs");
+            conn.Open();
+            return conn;
+        }
+
         public static object Scalar(string sql, params object[] values)
         {
-            using (NpgsqlConnection conn = new NpgsqlConnection("Host=127.0.0.1;Database=wrstest;Username=wrs;Password=wrs"))
-            {
-                conn.Open();
+            using (NpgsqlConnection conn = Open())
                 return Command(conn, sql, values).ExecuteScalar();
-            }
+        }
+
+        /// <summary>
+        /// The report's log messages, oldest first.
+        /// </summary>
+        public static string[] Messages(int id)
+        {
+            List<string> messages = new List<string>();
+            using (NpgsqlConnection conn = Open())
+            using (NpgsqlDataReader reader = Command(conn, "SELECT RPT_GEN_MSG_TX FROM TBL_RG_REPORT_ERROR_LOG WHERE REPORT_INSTANCE_ID = @p0 ORDER BY UPT_DT", new object[] { id }).ExecuteReader())
+                while (reader.Read())
+                    messages.Add(reader.GetString(0));
+            return messages.ToArray();
         }
 
         /// <summary>

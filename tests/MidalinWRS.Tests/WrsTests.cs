@@ -63,7 +63,7 @@ namespace MidalinWRS.Tests
                 Assert.Equal("Sales52.pdf", Db.Scalar("SELECT REPORT_NAME_NM FROM TBL_RG_REPORT_INSTANCE WHERE REPORT_INSTANCE_ID = @p0", 52));
                 Assert.True(File.Exists(root.Path + "Output/Sales52.pdf"));
                 Assert.Equal(new[] { "WRS Rendering Started", "Document Creation Completed", "WRS Rendering Completed" },
-                    Messages(52));
+                    Db.Messages(52));
                 Assert.Equal(3, Count("SELECT COUNT(*) FROM TBL_RG_REPORT_ERROR_LOG WHERE REPORT_INSTANCE_ID = 53 AND RPT_GEN_MSG_TX = @p0", "WRS Rendering Aborted. Resubmitting."));
                 Assert.Equal(1, Count("SELECT COUNT(*) FROM TBL_RG_REPORT_ERROR_LOG WHERE REPORT_INSTANCE_ID = 53 AND RPT_GEN_MSG_TX = @p0", "WRS Rendering Aborted."));
                 Assert.Equal(0, Count("SELECT COUNT(*) FROM TBL_RG_REPORT_ERROR_LOG WHERE REPORT_INSTANCE_ID = @p0", 54));
@@ -72,21 +72,6 @@ namespace MidalinWRS.Tests
             {
                 MSMQMessageProcessor.GetInstance().ShutDown();
             }
-        }
-
-        private static string[] Messages(int id)
-        {
-            List<string> messages = new List<string>();
-            using (Npgsql.NpgsqlConnection conn = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Database=wrstest;Username=wrs;Password=wrs"))
-            {
-                conn.Open();
-                Npgsql.NpgsqlCommand cmd = new Npgsql.NpgsqlCommand("SELECT RPT_GEN_MSG_TX FROM TBL_RG_REPORT_ERROR_LOG WHERE REPORT_INSTANCE_ID = @p0 ORDER BY UPT_DT", conn);
-                cmd.Parameters.AddWithValue("p0", id);
-                using (Npgsql.NpgsqlDataReader reader = cmd.ExecuteReader())
-                    while (reader.Read())
-                        messages.Add(reader.GetString(0));
-            }
-            return messages.ToArray();
         }
 
         private static ReportDetails Rendered(int id, TestRoot root)
@@ -111,7 +96,7 @@ namespace MidalinWRS.Tests
             warned.HasCautions = true;
             new ReportFinaliserThread(warned, Request(60)).Invoke();
             Assert.Equal("6", Db.Status(60));
-            Assert.Equal("WRS Rendering Completed with Warnings", Messages(60)[0]);
+            Assert.Equal("WRS Rendering Completed with Warnings", Db.Messages(60)[0]);
 
             ReportDetails cautioned = Rendered(61, root);
             cautioned.HasCautions = true;
@@ -123,7 +108,7 @@ namespace MidalinWRS.Tests
             ReportDetails failed = new ReportDetails(1, "ACME", 62, 1) { ReportName = "Sales", OutputFormat = "PDF" };
             MSMQHelper.SendMessageToQueue("ProcessingQueueName", Request(62));
             new ReportFinaliserThread(failed, Request(62)).Invoke();
-            Assert.Equal("WRS Rendering Aborted. Resubmitting.", Messages(62)[0]);
+            Assert.Equal("WRS Rendering Aborted. Resubmitting.", Db.Messages(62)[0]);
             Assert.Empty(MSMQHelper.GetQueueRef("ProcessingQueueName").GetAllMessages());
             Assert.Equal("62", Assert.Single(MSMQHelper.GetQueueRef("InQueueName").GetAllMessages()).Label);
         }
@@ -145,7 +130,7 @@ namespace MidalinWRS.Tests
 
             Assert.Equal("4", Db.Status(63));
             Assert.Equal("4", Db.Status(64));
-            Assert.Equal(new[] { "WRS Rendering Aborted." }, Messages(64));
+            Assert.Equal(new[] { "WRS Rendering Aborted." }, Db.Messages(64));
             Assert.Empty(MSMQHelper.GetQueueRef("ProcessingQueueName").GetAllMessages());
             Assert.Empty(MSMQHelper.GetQueueRef("InQueueName").GetAllMessages());
         }
