@@ -12,11 +12,6 @@ namespace System.Messaging
         internal readonly string TakenFile;
         internal readonly string OriginalFile;
 
-        public Message(object body)
-        {
-            _body = body;
-        }
-
         internal Message(string id, string label, string bodyText, IMessageFormatter formatter, string takenFile, string originalFile)
         {
             Id = id;

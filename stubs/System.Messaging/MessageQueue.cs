@@ -61,9 +61,7 @@ namespace System.Messaging
         public void Send(object obj)
         {
             Message msg = obj as Message;
-            if (msg == null)
-                msg = new Message(obj);
-            Send(msg, msg.Label);
+            Send(obj, msg != null ? msg.Label : null);
         }
 
         public void Send(object obj, string label)
@@ -81,8 +79,7 @@ namespace System.Messaging
         /// </summary>
         public Message[] GetAllMessages()
         {
-            string[] files = Directory.GetFiles(_folder, "*.msg");
-            Array.Sort(files, StringComparer.Ordinal);
+            string[] files = MessageFiles();
             Message[] messages = new Message[files.Length];
             int count = 0;
             foreach (string file in files)
@@ -183,11 +180,19 @@ namespace System.Messaging
             return result;
         }
 
-        private Message TakeFirst(string suffix)
+        /// <summary>
+        /// The files of the messages waiting, in send order.
+        /// </summary>
+        private string[] MessageFiles()
         {
             string[] files = Directory.GetFiles(_folder, "*.msg");
             Array.Sort(files, StringComparer.Ordinal);
-            foreach (string file in files)
+            return files;
+        }
+
+        private Message TakeFirst(string suffix)
+        {
+            foreach (string file in MessageFiles())
             {
                 Message msg = Take(file, suffix);
                 if (msg != null)

@@ -21,13 +21,10 @@ namespace MidalinWRS.Tests
         /// <summary>
         /// The service as the host makes it, on a new root with the WRS process "running".
         /// </summary>
-        private static RequestListenerService Service(out TestRoot root, IDictionary<string, string> extra = null)
+        private static RequestListenerService Service(out TestRoot root, string wrsProcessName = null)
         {
-            Dictionary<string, string> settings = new Dictionary<string, string> { { "WRSServiceProcessName", Process.GetCurrentProcess().ProcessName } };
-            if (extra != null)
-                foreach (KeyValuePair<string, string> s in extra)
-                    settings[s.Key] = s.Value;
-            root = TestRoot.WithDatabase(settings, WebRoot);
+            root = TestRoot.WithDatabase(new Dictionary<string, string> {
+                { "WRSServiceProcessName", wrsProcessName ?? Process.GetCurrentProcess().ProcessName } }, WebRoot);
             GlobalVariables.Instance.ConfigPath = null;
             return new RequestListenerService();
         }
@@ -52,7 +49,7 @@ namespace MidalinWRS.Tests
             MSMQHelper.GetQueueRef("ProcessingQueueName");
             Assert.Equal(0, service.GetNumberOfMessagesinProcQueue(1, "ACME"));
 
-            service = Service(out root, new Dictionary<string, string> { { "WRSServiceProcessName", "no-such-process" } });
+            service = Service(out root, "no-such-process");
             MSMQHelper.GetQueueRef("InQueueName");
             Assert.Equal("false", service.CheckStatus(1, "ACME"));
             Assert.Equal("False", service.GenerateReport(1, "ACME", 70, 2, 1));
