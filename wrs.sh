@@ -16,6 +16,9 @@ case "${1:-}" in
       bash 004_MidalinWRSDAO/sql/create-db.sh wrs
       PGPASSWORD=wrs psql -q -h 127.0.0.1 -U wrs -d wrs -f 004_MidalinWRSDAO/sql/sample.sql
     fi
+    # A WRS that ended without a stop (for a restart) leaves its lock behind; mono-service would
+    # then refuse to start.
+    if [ -f "$lock" ] && ! kill -0 "$(cat "$lock")" 2>/dev/null; then rm -f "$lock"; fi
     cp "$(readlink -f "$(command -v mono)")" "$bin/MidalinWRSService"
     MONO_IOMAP=all setsid "$bin/MidalinWRSService" /usr/lib/mono/4.5/mono-service.exe \
       -l:"$lock" -d:"$bin" -m:MidalinWRSService MidalinWRSService.exe </dev/null >/dev/null 2>&1 &

@@ -5,6 +5,7 @@
  * deletes the restart files. An Office failure writes such a file.
  */
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -27,7 +28,7 @@ namespace Midalin.WRS.Helper
       if(restartFiles.Length>0)
       {
         log.Fatal("Restart requested by "+restartFiles[0]+". Ending the WRS process.");
-        Environment.Exit(1);
+        Process.GetCurrentProcess().Kill();
       }
     }
 

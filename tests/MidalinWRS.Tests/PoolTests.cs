@@ -78,8 +78,14 @@ namespace MidalinWRS.Tests
             {
                 Console.SetOut(console);
             }
-            Assert.Contains("Finishing 99 p=0", output.ToString());
-            Assert.DoesNotContain("This is bad", output.ToString());
+            // Levels without a pool step down: requests land on pools 0, 2 and 4 only.
+            string text = output.ToString();
+            Assert.Contains("Finishing 99 p=", text);
+            Assert.Contains(" p=0", text);
+            Assert.Contains(" p=4", text);
+            Assert.DoesNotContain(" p=1", text);
+            Assert.DoesNotContain(" p=3", text);
+            Assert.DoesNotContain("This is bad", text);
         }
 
         [Fact]
