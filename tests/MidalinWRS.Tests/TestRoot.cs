@@ -26,11 +26,19 @@ namespace MidalinWRS.Tests
             Directory.CreateDirectory(Path + "Input");
             Directory.CreateDirectory(Path + "Output");
             WriteConfig("Global.config", global);
-            WriteConfig("MASTER/Local.config", new Dictionary<string, string> {
-                { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
-                { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "1" } });
+            WriteConfig("MASTER/Local.config", PoolSizes());
             GlobalVariables.Instance.ConfigPath = Path;
             Environment.SetEnvironmentVariable("MSMQ_STORE_PATH", Path + "queues");
+        }
+
+        /// <summary>
+        /// A tenancy's pool sizes: one thread at the top, medium and bottom levels, none between.
+        /// </summary>
+        private static Dictionary<string, string> PoolSizes()
+        {
+            return new Dictionary<string, string> {
+                { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
+                { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "1" } };
         }
 
         /// <summary>
@@ -49,9 +57,7 @@ namespace MidalinWRS.Tests
                 foreach (KeyValuePair<string, string> s in extra)
                     global[s.Key] = s.Value;
             TestRoot root = new TestRoot(global, path);
-            root.WriteConfig("ACME/Local.config", new Dictionary<string, string> {
-                { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
-                { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "1" } });
+            root.WriteConfig("ACME/Local.config", PoolSizes());
             return root;
         }
 
