@@ -6,6 +6,7 @@
  * synchronous receive inside a MessageQueueTransaction, because BeginReceive takes no transaction.
  * A non-transactional queue is read directly with BeginReceive.
  */
+using System;
 using System.Messaging;
 using System.Reflection;
 
@@ -80,6 +81,7 @@ namespace Midalin.WRS.ThreadHelper
 			this._InQueue.EndPeek(e.AsyncResult);
 			MessageQueueTransaction tx = new MessageQueueTransaction();
 			Message m = null;
+			bool committed = false;
 			try
 			{
 				tx.Begin();
@@ -87,15 +89,26 @@ namespace Midalin.WRS.ThreadHelper
 				// transaction, and the message leaves the queue only when Commit succeeds.
 				m = this._InQueue.Receive(tx);
 				tx.Commit();
+				committed = true;
 				// The next peek is begun before handlers run, so a slow handler does not delay
 				// noticing the next message.
 				this.StartListening();
 				this.FireRecieveEvent(m);
 			}
-			catch
+			catch(Exception ex)
 			{
-				// Any exception in the block above ends up here, and the transaction is aborted.
-				tx.Abort();
+				log.Error("Error receiving from " + this._InQueue.QueueName, ex);
+				// A failed receive or commit is aborted and listening begins again; a committed
+				// transaction is left as it is.
+				if(!committed)
+				{
+					tx.Abort();
+					this.StartListening();
+				}
+			}
+			finally
+			{
+				tx.Dispose();
 			}
 		}
 

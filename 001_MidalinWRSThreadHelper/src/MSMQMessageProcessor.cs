@@ -5,7 +5,8 @@
  * recovers messages left in the input and in-progress queues, starts the listener and feeds those
  * messages back in. Each received message is recorded on the in-progress queue and then scheduled
  * as a render request, which later schedules its finalise step through this same instance. Both
- * steps walk down from the requested priority to the nearest enabled pool.
+ * steps walk down from the requested priority to the nearest enabled pool, or up when none is
+ * enabled below.
  */
 using System;
 using System.Collections.Generic;
@@ -387,8 +388,7 @@ namespace Midalin.WRS.ThreadHelper
         /// Out-of-range priorities fall back to 0. The loop then walks down from the requested
         /// priority and uses the first enabled pool: with pools only at 0, 2 and 4, priority 3 goes
         /// to pool 2 and priority 9 to pool 0. If no pool is enabled at or below the priority, such
-        /// as priority 1 with pools only at 2 and 4, the request is added nowhere and nothing is
-        /// logged.
+        /// as priority 1 with pools only at 2 and 4, the nearest enabled pool above takes it.
         /// </summary>
         private void AddRequestToThreadPool(ReportMsg requestToSchedule, ThreadPoolRequest request, ThreadPoolFamily[] threadPoolFamily)
         {
@@ -409,6 +409,17 @@ namespace Midalin.WRS.ThreadHelper
                     return;
                 }
             }
+
+            for (int testPriority = priority + 1; testPriority < threadPoolFamily.Length; testPriority++)
+            {
+                if (threadPoolFamily[testPriority] != null)
+                {
+                    log.Info("Adding request to thread pool " + testPriority + ": " + requestToSchedule.Serialize2String());
+                    threadPoolFamily[testPriority].addRequestToPoolFamily(request);
+                    return;
+                }
+            }
+            log.Error("No thread pool is enabled for Request " + requestToSchedule.ReportID);
         }
    
     }

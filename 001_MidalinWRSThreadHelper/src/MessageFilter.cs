@@ -24,7 +24,7 @@ namespace Midalin.WRS.ThreadHelper
 		private const int SERVERCALL_ISHANDLED = 0;
 
 //keep waiting for the reply and do not dispatch the message
-		private const int PENDINGMSG_WAITNOPROCESS = 2;
+		private const int PENDINGMSG_WAITNOPROCESS = 1;
 
 //has the object been disposed
 		private bool disposed;

@@ -296,7 +296,7 @@ namespace Midalin.WRS.ThreadHelper
 							log.Debug( Thread.CurrentThread.Name + ": " + _parent._nObjects + " requests running or queued" );
 							if ( _parent._nObjects == 0 )
 							{
-								_parent._cvEmpty.cvSignal();
+								_parent._cvEmpty.cvBroadcast();
 							}
 						}
 						finally

@@ -228,6 +228,7 @@ namespace Midalin.WRS.ThreadHelper
 						{
 							log.Debug( MethodBase.GetCurrentMethod().Name + ": All child pools full so just add to current queue for " + this.getPoolDescription() );
 							this.addRequestToPool( target );
+							added = true;
 						}
 						//otherwise just return false to the pool if it isn't the called pool
 						else
@@ -254,6 +255,7 @@ namespace Midalin.WRS.ThreadHelper
 							{
 								log.Debug( MethodBase.GetCurrentMethod().Name + ": All child pools full so just add to current queue for " + this.getPoolDescription() );
 								this.addRequestToPool( target );
+								added = true;
 							}
 						}
 					}

@@ -1,12 +1,12 @@
 /*
  * Replaces MSMQ's MessageQueueTransaction on this machine (see MessageQueue): messages received in
- * it leave their queue on Commit and go back on Abort.
+ * it leave their queue on Commit and go back on Abort, or on Dispose before either.
  */
 using System.Collections.Generic;
 
 namespace System.Messaging
 {
-    public class MessageQueueTransaction
+    public class MessageQueueTransaction : IDisposable
     {
         private readonly List<Message> _received = new List<Message>();
 
@@ -26,6 +26,11 @@ namespace System.Messaging
         }
 
         public void Abort()
+        {
+            End(false);
+        }
+
+        public void Dispose()
         {
             End(false);
         }

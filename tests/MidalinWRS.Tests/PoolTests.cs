@@ -61,6 +61,24 @@ namespace MidalinWRS.Tests
         }
 
         [Fact]
+        public void WaitForAll_ReturnsToEveryWaiterWhenTheLastRequestEnds()
+        {
+            ThreadPoolFamily pool = new ThreadPoolFamily(1, "one", new BusyFlag());
+            Job job = Started(pool);
+            Thread[] waiters = { new Thread(() => pool.waitForAll(false)), new Thread(() => pool.waitForAll(false)) };
+            foreach (Thread waiter in waiters)
+            {
+                waiter.IsBackground = true;
+                waiter.Start();
+            }
+            Thread.Sleep(300);
+            job.Release.Set();
+            foreach (Thread waiter in waiters)
+                Assert.True(waiter.Join(5000));
+            pool.waitForAll();
+        }
+
+        [Fact]
         public void Main_RunsTheHarnessWithTheMasterSizes()
         {
             TestRoot root = new TestRoot(new Dictionary<string, string>());

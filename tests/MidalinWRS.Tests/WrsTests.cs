@@ -37,8 +37,12 @@ namespace MidalinWRS.Tests
         public void Wrs_RendersRecoversResubmitsAndRejectsRequests()
         {
             TestRoot root = TestRoot.WithDatabase();
+            // ACME has no bottom pool: a request below its lowest enabled pool goes to the nearest above.
+            root.WriteConfig("ACME/Local.config", new Dictionary<string, string> {
+                { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
+                { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "0" } });
             Db.Reset();
-            foreach (int id in new[] { 50, 51, 52, 54 })
+            foreach (int id in new[] { 50, 51, 52, 54, 55 })
                 Db.AddReport(id, 1, "Sales" + id, "SALES");
             Db.AddReport(53, 1, "Sales", "SALES");
             Db.Scalar("DELETE FROM TBL_RG_REPORT_XML WHERE REPORT_INSTANCE_ID = @p0", 53);
@@ -55,8 +59,9 @@ namespace MidalinWRS.Tests
                 MSMQHelper.SendMessageToQueue("InQueueName", Request(52));
                 MSMQHelper.SendMessageToQueue("InQueueName", Request(53));
                 MSMQHelper.SendMessageToQueue("InQueueName", Request(54, "OTHER"));
+                MSMQHelper.SendMessageToQueue("InQueueName", new ReportMsg(1, "ACME", 55, 0, 1, 0, true));
 
-                WaitFor(() => Db.Status(50) == "5" && Db.Status(51) == "5" && Db.Status(52) == "5" && Db.Status(53) == "4" && Db.Status(54) == "4");
+                WaitFor(() => Db.Status(50) == "5" && Db.Status(51) == "5" && Db.Status(52) == "5" && Db.Status(53) == "4" && Db.Status(54) == "4" && Db.Status(55) == "5");
                 WaitFor(() => MSMQHelper.GetQueueRef("InQueueName").GetAllMessages().Length == 0
                     && MSMQHelper.GetQueueRef("ProcessingQueueName").GetAllMessages().Length == 0);
 
