@@ -57,9 +57,9 @@ namespace WRSRequestListener
 
 			try
 			{
-				string rootpath = Context.Parameters["wrsrootpath"].Trim();
+				string rootpath = Context.Parameters["wrsrootpath"]?.Trim();
 
-				string exepath = Context.Parameters["wrsexepath"].Trim();
+				string exepath = Context.Parameters["wrsexepath"]?.Trim();
 
 				if ( (rootpath == null || exepath == null) ||
 					(rootpath.Length == 0 || exepath.Length==0) )
@@ -93,6 +93,7 @@ namespace WRSRequestListener
 			catch(Exception e)
 			{
 				installlog.WriteLine("Install Exception:"+e.Message+":"+e.StackTrace);
+				throw;
 			}
 			finally
 			{
