@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using Midalin.WRS.Helper;
 using Midalin.WRS.Helper.Data;
@@ -82,6 +84,18 @@ namespace MidalinWRS.Tests
             ReportMsg back = ReportMsg.GetReportMsgObjectFrom(line);
             Assert.Equal(line, back.Serialize2String());
             Assert.Contains("ID = 42", back.GetLabel());
+
+            // A machine in another culture writes the same line.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                Assert.Equal(line, msg.Serialize2String());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -24,7 +24,8 @@ namespace Midalin.WRS.Helper.Data
     /// </summary>
     private static readonly DateTime NOEXPIRY_DATE = new DateTime(9999, 1, 1, 1, 1, 1);
     /// <summary>
-    /// Fixed culture used to read timestamps back, whatever the machine's own settings are.
+    /// Fixed culture used to write timestamps and read them back, whatever the machine's own
+    /// settings are.
     /// </summary>
     private static readonly System.Globalization.CultureInfo _enGBCulture
             = System.Globalization.CultureInfo.CreateSpecificCulture("en-GB");
@@ -142,7 +143,7 @@ namespace Midalin.WRS.Helper.Data
     {
       // Fields are joined in a fixed order that GetReportMsgObjectFrom relies on. Both times are
       // written to the whole second as day, abbreviated month, year and 24-hour time.
-      return string.Format("{0},{1},{2},{3},{4},{5},{6},{7:dd MMM yyyy HH:mm:ss},{8:dd MMM yyyy HH:mm:ss}",
+      return string.Format(_enGBCulture, "{0},{1},{2},{3},{4},{5},{6},{7:dd MMM yyyy HH:mm:ss},{8:dd MMM yyyy HH:mm:ss}",
            _tid,_tenancyCd,_reportID,_priority,_revisionNo,ReportGenerationStatus,_runCount,_nextRunAfterTime,_runExpiryTime);
     }
 

@@ -275,7 +275,7 @@ namespace Midalin.WRS.Helper.Data.RD
             XYAxisCrossesCatNum=value;
             break;
           case "YAxisCrossesCatDate":
-            XYAxisCrossesBetween=(value.Equals("1") || value.Equals("Y"));
+            XYAxisCrossesCatNum=value;
             break;
           case "CatTickLabels":
             CatTickLabels=value;
