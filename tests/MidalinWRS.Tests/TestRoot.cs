@@ -34,7 +34,7 @@ namespace MidalinWRS.Tests
         /// <summary>
         /// A tenancy's pool sizes: one thread at the top, medium and bottom levels, none between.
         /// </summary>
-        private static Dictionary<string, string> PoolSizes()
+        public static Dictionary<string, string> PoolSizes()
         {
             return new Dictionary<string, string> {
                 { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },

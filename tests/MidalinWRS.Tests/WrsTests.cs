@@ -38,9 +38,9 @@ namespace MidalinWRS.Tests
         {
             TestRoot root = TestRoot.WithDatabase();
             // ACME has no bottom pool: a request below its lowest enabled pool goes to the nearest above.
-            root.WriteConfig("ACME/Local.config", new Dictionary<string, string> {
-                { "MaxThreadsTop", "1" }, { "MaxThreadsHigh", "0" }, { "MaxThreadsMedium", "1" },
-                { "MaxThreadsLow", "0" }, { "MaxThreadsBottom", "0" } });
+            Dictionary<string, string> poolSizes = TestRoot.PoolSizes();
+            poolSizes["MaxThreadsBottom"] = "0";
+            root.WriteConfig("ACME/Local.config", poolSizes);
             Db.Reset();
             foreach (int id in new[] { 50, 51, 52, 54, 55 })
                 Db.AddReport(id, 1, "Sales" + id, "SALES");
