@@ -400,17 +400,14 @@ namespace Midalin.WRS.ThreadHelper
                 priority = 0;
             }
 
-            for (int testPriority = priority; testPriority >= 0; testPriority--)
+            // Below the lowest enabled pool, the request goes to that pool.
+            int lowestPool = Array.FindIndex(threadPoolFamily, pool => pool != null);
+            if (priority < lowestPool)
             {
-                if (threadPoolFamily[testPriority] != null)
-                {
-                    log.Info("Adding request to thread pool " + testPriority + ": " + requestToSchedule.Serialize2String());
-                    threadPoolFamily[testPriority].addRequestToPoolFamily(request);
-                    return;
-                }
+                priority = lowestPool;
             }
 
-            for (int testPriority = priority + 1; testPriority < threadPoolFamily.Length; testPriority++)
+            for (int testPriority = priority; testPriority >= 0; testPriority--)
             {
                 if (threadPoolFamily[testPriority] != null)
                 {
