@@ -10,7 +10,7 @@ if [ -n "$need" ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need
 fi
 dotnet build MidalinWRS.slnx
-bash 004_MidalinWRSDAO/sql/create-db.sh wrstest
+bash MidalinWRSDAO/sql/create-db.sh wrstest
 export MONO_IOMAP=all
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/MidalinWRS.Tests/bin/Debug/net48/MidalinWRS.Tests.dll -noshadow

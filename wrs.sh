@@ -13,8 +13,8 @@ case "${1:-}" in
     dotnet build MidalinWRS.slnx
     pg_ctlcluster 15 main start 2>/dev/null || true
     if ! su postgres -c "psql -lqt" | cut -d'|' -f1 | grep -qw wrs; then
-      bash 004_MidalinWRSDAO/sql/create-db.sh wrs
-      PGPASSWORD=wrs psql -q -h 127.0.0.1 -U wrs -d wrs -f 004_MidalinWRSDAO/sql/sample.sql
+      bash MidalinWRSDAO/sql/create-db.sh wrs
+      PGPASSWORD=wrs psql -q -h 127.0.0.1 -U wrs -d wrs -f MidalinWRSDAO/sql/sample.sql
     fi
     # A WRS that ended without a stop (for a restart) leaves its lock behind; mono-service would
     # then refuse to start.
