@@ -9,7 +9,7 @@ namespace Midalin.WRS.DAO
     public class DBCache
     {
         private static readonly DBCache _instance = new DBCache();
-        private List<string> _lstTcys;
+        private List<string> _tenancyList;
 
         private DBCache()
         {
@@ -25,17 +25,17 @@ namespace Midalin.WRS.DAO
                 // throws, the field stays null and the next read tries again.
                 lock (this)
                 {
-                    if (_lstTcys == null)
+                    if (_tenancyList == null)
                     {
                         using (GeneralDAO dao = GeneralDAO.GetInstance())
                         {
 
-                            _lstTcys = dao.GetAllowedTenancies();
+                            _tenancyList = dao.GetAllowedTenancies();
                             dao.CloseConnection();
                         }
                     }
                 }
-                return _lstTcys;
+                return _tenancyList;
             }
         }
 

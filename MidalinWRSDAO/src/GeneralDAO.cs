@@ -128,7 +128,7 @@ namespace Midalin.WRS.DAO
         /// <summary>
         /// Used first by UpdateReportName to rename the revision row.
         /// </summary>
-        private const string _sqlUpdateNM1 =
+        private const string _sqlUpdateRevisionName =
           @"UPDATE TBL_RG_REPORT_REVISION
               SET REPORT_NAME_NM = :REPORT_NAME_NM 
               WHERE REPORT_INSTANCE_ID = :REPORT_INSTANCE_ID 
@@ -139,7 +139,7 @@ namespace Midalin.WRS.DAO
         /// Used second by UpdateReportName; the instance row has no revision number, so only
         /// instance id and tenant select it.
         /// </summary>
-        private const string _sqlUpdateNM2 =
+        private const string _sqlUpdateInstanceName =
           @"UPDATE TBL_RG_REPORT_INSTANCE
               SET REPORT_NAME_NM = :REPORT_NAME_NM 
               WHERE REPORT_INSTANCE_ID = :REPORT_INSTANCE_ID 
@@ -539,14 +539,14 @@ namespace Midalin.WRS.DAO
                 FileInfo fi = new FileInfo(reportDetails.OutFilePath);
                 string fileName = fi.Name;
 
-                DbCommand dbCmd = GetCommand(this is MSSQLDAO ? _sqlUpdateNM1.Replace(':','@') : _sqlUpdateNM1, conn);
+                DbCommand dbCmd = GetCommand(this is MSSQLDAO ? _sqlUpdateRevisionName.Replace(':','@') : _sqlUpdateRevisionName, conn);
                 dbCmd.Parameters.Add(GetParameter("TID", reportDetails.TenancyId));
                 dbCmd.Parameters.Add(GetParameter("REPORT_INSTANCE_ID", reportDetails.ReportId));
                 dbCmd.Parameters.Add(GetParameter("REVISION_NB", reportDetails.RevisionNo));
                 dbCmd.Parameters.Add(GetParameter("REPORT_NAME_NM", fileName));
                 dbCmd.ExecuteNonQuery();
 
-                dbCmd = GetCommand(this is MSSQLDAO ? _sqlUpdateNM2.Replace(':','@') : _sqlUpdateNM2, conn);
+                dbCmd = GetCommand(this is MSSQLDAO ? _sqlUpdateInstanceName.Replace(':','@') : _sqlUpdateInstanceName, conn);
                 dbCmd.Parameters.Add(GetParameter("TID", reportDetails.TenancyId));
                 dbCmd.Parameters.Add(GetParameter("REPORT_INSTANCE_ID", reportDetails.ReportId));
                 dbCmd.Parameters.Add(GetParameter("REPORT_NAME_NM", fileName));

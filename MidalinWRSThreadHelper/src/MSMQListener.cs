@@ -93,7 +93,7 @@ namespace Midalin.WRS.ThreadHelper
 				// The next peek is begun before handlers run, so a slow handler does not delay
 				// noticing the next message.
 				this.StartListening();
-				this.FireRecieveEvent(m);
+				this.FireReceiveEvent(m);
 			}
 			catch(Exception ex)
 			{
@@ -112,7 +112,7 @@ namespace Midalin.WRS.ThreadHelper
 			}
 		}
 
-		private void FireRecieveEvent(Message msg)
+		private void FireReceiveEvent(Message msg)
 		{
 			// The event is null when nothing has subscribed; handlers run on the thread that
 			// completed the asynchronous operation.
@@ -127,7 +127,7 @@ namespace Midalin.WRS.ThreadHelper
 			// Ends the asynchronous receive and returns the message it removed from the queue.
 			Message m = this._InQueue.EndReceive(e.AsyncResult);
 			this.StartListening();
-			this.FireRecieveEvent(m);
+			this.FireReceiveEvent(m);
 		}
 	}
 }

@@ -103,12 +103,12 @@ namespace Midalin.WRS.ThreadHelper
                 maxFinalThreadCountPriorities[ 1 ] = Int32.Parse(ConfigurationHelper.GetLocalValue(tenancyName , "MaxFinalThreadsLow" , maxRenderThreadCountPriorities[ 1 ].ToString()));
                 maxFinalThreadCountPriorities[ 0 ] = Int32.Parse(ConfigurationHelper.GetLocalValue(tenancyName , "MaxFinalThreadsBottom" , maxRenderThreadCountPriorities[ 0 ].ToString()));
 
-                ThreadPoolFamily[] _renderThreadPools = new ThreadPoolFamily[5];
-                ThreadPoolFamily[] _finaliserThreadPools = new ThreadPoolFamily[5];
+                ThreadPoolFamily[] renderThreadPools = new ThreadPoolFamily[5];
+                ThreadPoolFamily[] finaliserThreadPools = new ThreadPoolFamily[5];
                 // Dictionary.Add throws on a repeated key, so a tenancy listed twice stops
                 // construction.
-                _tenancyRenderThreadPools.Add(tenancy, _renderThreadPools);
-                _tenancyFinaliserThreadPools.Add(tenancy, _finaliserThreadPools);
+                _tenancyRenderThreadPools.Add(tenancy, renderThreadPools);
+                _tenancyFinaliserThreadPools.Add(tenancy, finaliserThreadPools);
                 //Share a busy flag across all pools
                 BusyFlag busyFlag = new BusyFlag();
 
@@ -129,12 +129,12 @@ namespace Midalin.WRS.ThreadHelper
                         if (lastNonZeroedPool == -1)
                         {
                             log.Info("Initialising Renderer Thread Pool " + priority + " for tenancy " + tenancy + " with " + maxRenderThreadCountPriorities[ priority ] + " threads");
-                            _renderThreadPools[ priority ] = new ThreadPoolFamily(maxRenderThreadCountPriorities[ priority ], tenancy + "-RG Pool-Priority:" + priority, busyFlag);
+                            renderThreadPools[ priority ] = new ThreadPoolFamily(maxRenderThreadCountPriorities[ priority ], tenancy + "-RG Pool-Priority:" + priority, busyFlag);
                         }
                         else
                         {
                             log.Info("Initialising Renderer Thread Pool " + priority + " for tenancy " + tenancy + " with " + maxRenderThreadCountPriorities[ priority ] + " threads.  Child pool is #" + lastNonZeroedPool);
-                            _renderThreadPools[ priority ] = new ThreadPoolFamily(maxRenderThreadCountPriorities[ priority ], _renderThreadPools[ lastNonZeroedPool ], tenancy + "-RG Pool-Priority:" + priority, busyFlag);
+                            renderThreadPools[ priority ] = new ThreadPoolFamily(maxRenderThreadCountPriorities[ priority ], renderThreadPools[ lastNonZeroedPool ], tenancy + "-RG Pool-Priority:" + priority, busyFlag);
                         }
                         // Updated only for enabled priorities, which lets the next enabled pool
                         // skip null slots.
@@ -159,12 +159,12 @@ namespace Midalin.WRS.ThreadHelper
                         if (lastNonZeroedPool == -1)
                         {
                             log.Info("Initialising Finaliser Thread Pool " + priority + " for tenancy " + tenancy + " with " + maxFinalThreadCountPriorities[ priority ] + " threads");
-                            _finaliserThreadPools[ priority ] = new ThreadPoolFamily(maxFinalThreadCountPriorities[ priority ], tenancy + "-Final Pool-Priority:" + priority, busyFlag);
+                            finaliserThreadPools[ priority ] = new ThreadPoolFamily(maxFinalThreadCountPriorities[ priority ], tenancy + "-Final Pool-Priority:" + priority, busyFlag);
                         }
                         else
                         {
                             log.Info("Initialising Finaliser Thread Pool " + priority + " for tenancy " + tenancy + " with " + maxFinalThreadCountPriorities[ priority ] + " threads.  Child pool is #" + lastNonZeroedPool);
-                            _finaliserThreadPools[ priority ] = new ThreadPoolFamily(maxFinalThreadCountPriorities[ priority ], _finaliserThreadPools[ lastNonZeroedPool ], tenancy + "-Final Pool-Priority:" + priority, busyFlag);
+                            finaliserThreadPools[ priority ] = new ThreadPoolFamily(maxFinalThreadCountPriorities[ priority ], finaliserThreadPools[ lastNonZeroedPool ], tenancy + "-Final Pool-Priority:" + priority, busyFlag);
                         }
                         lastNonZeroedPool = priority;
                     }
@@ -330,17 +330,17 @@ namespace Midalin.WRS.ThreadHelper
         /// <summary>
         /// Re-sends the received Message objects to InQueueName in snapshot order.
         /// </summary>
-        private static void moveMessagesToReceiveQueue(Message[] ipMessages)
+        private static void moveMessagesToReceiveQueue(Message[] messages)
         {
             log.Debug(MethodBase.GetCurrentMethod().Name + " started");
 
-            log.Info("Moving  " + ipMessages.Length + " to InQueueName");
+            log.Info("Moving  " + messages.Length + " to InQueueName");
 
             MessageQueue receiveQ = MSMQHelper.GetQueueRef("InQueueName");
 
-            for (int mesIter = 0; mesIter < ipMessages.Length; mesIter++)
+            for (int i = 0; i < messages.Length; i++)
             {
-                receiveQ.Send(ipMessages[ mesIter ]);
+                receiveQ.Send(messages[ i ]);
             }
         }
 
@@ -359,11 +359,11 @@ namespace Midalin.WRS.ThreadHelper
         /// </summary>
         public void AddFinaliseRequestToThreadPool(ReportDetails reportDetails, ReportMsg requestToSchedule)
         {
-            ReportFinaliserThread reportGeneratorThread = new ReportFinaliserThread(reportDetails, requestToSchedule);
+            ReportFinaliserThread reportFinaliserThread = new ReportFinaliserThread(reportDetails, requestToSchedule);
 
             ThreadPoolFamily[] threadPoolFamily = GetThreadPoolFamilyForTenancy(_tenancyFinaliserThreadPools,requestToSchedule.TenancyCd);
 
-            AddRequestToThreadPool(requestToSchedule , reportGeneratorThread , threadPoolFamily);
+            AddRequestToThreadPool(requestToSchedule , reportFinaliserThread , threadPoolFamily);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace Midalin.WRS.ThreadHelper
 
 		private static readonly log4net.ILog log = log4net.LogManager.GetLogger( MethodBase.GetCurrentMethod().DeclaringType );
 
-		#region Decalarations
+		#region Declarations
 
 		//the poolproperties
 		//the objects currently in the thread

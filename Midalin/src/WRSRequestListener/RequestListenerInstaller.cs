@@ -42,9 +42,9 @@ namespace WRSRequestListener
 			InitializeComponent();
 		}
 
-		public override void Install(IDictionary stateServer)
+		public override void Install(IDictionary stateSaver)
 		{
-			base.Install(stateServer);
+			base.Install(stateSaver);
 			Assembly assem = Assembly.GetExecutingAssembly();
 
 			string location = assem.Location;

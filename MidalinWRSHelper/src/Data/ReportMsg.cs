@@ -154,11 +154,11 @@ namespace Midalin.WRS.Helper.Data
       // Expects at least nine fields in Serialize2String's order. Fewer raise
       // IndexOutOfRangeException, extra ones are ignored, and bad numbers or dates throw from
       // Parse.
-      string[] tmp = strFormat.Split(spliter);
+      string[] fields = strFormat.Split(spliter);
       ReportMsg reportMsgObj = new ReportMsg(
-             int.Parse(tmp[0]),tmp[1],int.Parse(tmp[2]),int.Parse(tmp[3]),int.Parse(tmp[4]),
-             int.Parse(tmp[5]), int.Parse(tmp[6]), 
-             DateTime.Parse(tmp[7],_enGBCulture), DateTime.Parse(tmp[8],_enGBCulture));
+             int.Parse(fields[0]),fields[1],int.Parse(fields[2]),int.Parse(fields[3]),int.Parse(fields[4]),
+             int.Parse(fields[5]), int.Parse(fields[6]), 
+             DateTime.Parse(fields[7],_enGBCulture), DateTime.Parse(fields[8],_enGBCulture));
       return reportMsgObj;
     }
 
