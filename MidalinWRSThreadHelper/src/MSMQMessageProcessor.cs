@@ -284,7 +284,7 @@ namespace Midalin.WRS.ThreadHelper
                         {
                             // A rejected message gets status 4 in the database and is never placed
                             // on the in-progress queue.
-                            dao.LogReportStatusToDB(reportMsg, "4");
+                            dao.LogReportStatusToDB(reportMsg, GeneralDAO.ReportStatus.Aborted);
                             dao.CloseConnection();
                         }
                         return;

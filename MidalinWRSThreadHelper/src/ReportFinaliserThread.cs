@@ -80,17 +80,17 @@ namespace Midalin.WRS.ThreadHelper
                     if (this._reportDetails.HasWarnings)
                     {
                         dao.LogComponentLogToDB(this._reportDetails, "WRS Rendering Completed with Warnings");
-                        dao.LogReportStatusToDB(this._reportDetails, "6");
+                        dao.LogReportStatusToDB(this._reportDetails, GeneralDAO.ReportStatus.CompletedWarnErr);
                     }
                     else if (this._reportDetails.HasCautions)
                     {
                         dao.LogComponentLogToDB(this._reportDetails, "WRS Rendering Completed with Cautions");
-                        dao.LogReportStatusToDB(this._reportDetails, "5.1");
+                        dao.LogReportStatusToDB(this._reportDetails, GeneralDAO.ReportStatus.CompletedCaution);
                     }
                     else
                     {
                         dao.LogComponentLogToDB(this._reportDetails, "WRS Rendering Completed");
-                        dao.LogReportStatusToDB(this._reportDetails, "5");
+                        dao.LogReportStatusToDB(this._reportDetails, GeneralDAO.ReportStatus.Completed);
                     }
                     MSMQHelper.RemoveMessageFromQueue("ProcessingQueueName", this._requestToSchedule.ReportID);
                     if (log.IsInfoEnabled) log.Info("Removed complete report from ProcQueue: " + this._reportDetails);

@@ -72,7 +72,7 @@ namespace Midalin.WRS.ThreadHelper
                     try
                     {
                         dao.LogComponentLogToDB(reportDetails , "WRS Rendering Started");
-                        dao.LogReportStatusToDB(reportDetails , "3.4");
+                        dao.LogReportStatusToDB(reportDetails , GeneralDAO.ReportStatus.Rendering);
 
                         dao.GetData(reportDetails);
 
@@ -161,7 +161,7 @@ namespace Midalin.WRS.ThreadHelper
             if (!result)
             {
                 dao.LogComponentErrToDB(currentRequest , "WRS Rendering Aborted.");
-                dao.LogReportStatusToDB(currentRequest , "4");
+                dao.LogReportStatusToDB(currentRequest , GeneralDAO.ReportStatus.Aborted);
             }
 
             return result;

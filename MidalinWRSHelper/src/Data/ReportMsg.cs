@@ -20,7 +20,7 @@ namespace Midalin.WRS.Helper.Data
 
     private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
     /// <summary>
-    /// Marks a message that has no expiry; UpdateExpiry recognises it by its year alone, 9999.
+    /// Marks a message that has no expiry; UpdateExpiry recognises it by its year alone.
     /// </summary>
     private static readonly DateTime NOEXPIRY_DATE = new DateTime(9999, 1, 1, 1, 1, 1);
     /// <summary>
@@ -185,7 +185,7 @@ namespace Midalin.WRS.Helper.Data
       _nextRunAfterTime = _nextRunAfterTime.AddHours(double.Parse(ConfigurationHelper.GetGlobalValue("RunAfterInHour")));
       // Expiry is set only once: while it still holds the no-expiry marker it becomes now plus
       // ExpireMessageInHour hours, and later calls leave it as it is.
-      if(_runExpiryTime.Year==9999)
+      if(_runExpiryTime.Year==NOEXPIRY_DATE.Year)
         _runExpiryTime = System.DateTime.Now.AddHours(double.Parse(ConfigurationHelper.GetGlobalValue("ExpireMessageInHour")));
     }
 
