@@ -536,8 +536,7 @@ namespace Midalin.WRS.DAO
             {
                 DbConnection conn = GetConnection();
                 // extract name from out file name path
-                FileInfo fi = new FileInfo(reportDetails.OutFilePath);
-                string fileName = fi.Name;
+                string fileName = new FileInfo(reportDetails.OutFilePath).Name;
 
                 DbCommand dbCmd = GetCommand(this is MSSQLDAO ? _sqlUpdateRevisionName.Replace(':','@') : _sqlUpdateRevisionName, conn);
                 dbCmd.Parameters.Add(GetParameter("TID", reportDetails.TenancyId));

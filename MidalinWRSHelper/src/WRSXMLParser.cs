@@ -45,7 +45,7 @@ namespace Midalin.WRS.Helper
     }
 
     /// <summary>
-    /// Handles XML Parsing into autoreload objects.
+    /// Handles XML Parsing into RDObject trees.
     /// </summary>
     /// <param name="xmlStream">Input XML Stream</param>
     /// <param name="rdo">Top Object of the final set of objects</param>

@@ -270,7 +270,7 @@ namespace Midalin.WRS.ThreadHelper
             {
                 Message msg = args.Message;
                 log.Info("Message received: " + (string) msg.Body);
-                ReportMsg reportMsg = Helper.Data.ReportMsg.GetReportMsgObjectFrom((string) msg.Body);
+                ReportMsg reportMsg = ReportMsg.GetReportMsgObjectFrom((string) msg.Body);
                 // Tenancy filtering applies only when the pools are per tenancy; in single-pool
                 // mode every tenancy is accepted. A lone pool under a tenancy actually named ALL
                 // is treated as single-pool mode too.
@@ -320,8 +320,7 @@ namespace Midalin.WRS.ThreadHelper
             log.Info("Found " + messages.Length + " on queue " + queueName);
             for (int i = 0; i < messages.Length; i++)
             {
-                Message message = messages[ i ];
-                msgQ.ReceiveById(message.Id);
+                msgQ.ReceiveById(messages[ i ].Id);
             }
 
             return messages;

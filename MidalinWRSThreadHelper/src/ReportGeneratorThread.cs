@@ -55,7 +55,7 @@ namespace Midalin.WRS.ThreadHelper
                 // carries the data and flags through rendering and into the finaliser.
                 ReportDetails reportDetails = new ReportDetails(_requestToSchedule.TID , _requestToSchedule.TenancyCd , _requestToSchedule.ReportID , _requestToSchedule.RevisionNo);
 
-                //1.5 message was found
+                //message was found
                 bool isValidRequest = CheckMessage(this._requestToSchedule , dao);
 
                 // Called after CheckMessage, so the checks see the expiry time the message arrived
@@ -82,7 +82,7 @@ namespace Midalin.WRS.ThreadHelper
                         {
                             if (log.IsInfoEnabled) log.Info("Generation started:" + this._requestToSchedule.GetLabel());
 
-                            //3-5.1 Document Formatting 
+                            //Document Formatting
                             RendererController.RenderBasic(reportDetails , dao);
                             dao.LogComponentLogToDB(reportDetails , "Document Creation Completed");
 
@@ -142,8 +142,7 @@ namespace Midalin.WRS.ThreadHelper
 
             if (currentRequest.RunCount >= Int32.Parse(ConfigurationHelper.GetGlobalValue("MaxMessageRun")))
             {
-                MessageQueue processQ = MSMQHelper.GetQueueRef("ProcessingQueueName");
-                MSMQHelper.RemoveMessageFromQueue(processQ , currentRequest.ReportID);
+                MSMQHelper.RemoveMessageFromQueue("ProcessingQueueName" , currentRequest.ReportID);
                 if (log.IsWarnEnabled) log.Warn(string.Format("Report ID {0} and Version {1} removed due to Run Count expiry" , currentRequest.ReportID , currentRequest.RevisionNo));
                 result = false;
             }
@@ -151,8 +150,7 @@ namespace Midalin.WRS.ThreadHelper
             {
                 if (DateTime.Now.CompareTo(currentRequest.RunExpiryTime) > 0)
                 {
-                    MessageQueue processQ = MSMQHelper.GetQueueRef("ProcessingQueueName");
-                    MSMQHelper.RemoveMessageFromQueue(processQ , currentRequest.ReportID);
+                    MSMQHelper.RemoveMessageFromQueue("ProcessingQueueName" , currentRequest.ReportID);
                     if (log.IsWarnEnabled) log.Warn(string.Format("Report ID {0} and Version {1} removed due to Run Expiry Time" , currentRequest.ReportID , currentRequest.RevisionNo));
                     result = false;
                 }

@@ -318,7 +318,7 @@ namespace Midalin.WRS.ThreadHelper
 
 			for ( int q = 0; q < 100; q++ )
 			{
-				int p = ( int )Math.Floor( ( double )( new Random().NextDouble() ) * maxPools );
+				int p = ( int )Math.Floor( new Random().NextDouble() * maxPools );
 				if ( p > 4 || p < 0 )
 				{
 					Console.WriteLine( "xxxxxxxxxxxxxxxxxxxxx This is bad " + q + " p=" + p );

@@ -108,7 +108,7 @@ namespace WRSRequestListener
 			doc.Load(filename);
 			string queryString = "/configuration/appSettings/add[@key=\""+key+"\"]/@value";
 			XmlNode valueNode = doc.SelectSingleNode(queryString);
-			if((valueNode!=null))
+			if(valueNode!=null)
 			{
 				installlog.WriteLine("Setting " + queryString + " to value:"+value);
 				valueNode.Value= value ;

@@ -149,17 +149,14 @@ namespace Midalin.WRS.Helper.Data
 
     public static ReportMsg GetReportMsgObjectFrom(string strFormat)
     {
-      string spliterString = ",";
-      char[] spliter = spliterString.ToCharArray();
       // Expects at least nine fields in Serialize2String's order. Fewer raise
       // IndexOutOfRangeException, extra ones are ignored, and bad numbers or dates throw from
       // Parse.
-      string[] fields = strFormat.Split(spliter);
-      ReportMsg reportMsgObj = new ReportMsg(
+      string[] fields = strFormat.Split(',');
+      return new ReportMsg(
              int.Parse(fields[0]),fields[1],int.Parse(fields[2]),int.Parse(fields[3]),int.Parse(fields[4]),
              int.Parse(fields[5]), int.Parse(fields[6]), 
              DateTime.Parse(fields[7],_enGBCulture), DateTime.Parse(fields[8],_enGBCulture));
-      return reportMsgObj;
     }
 
     public string GetLabel()

@@ -64,7 +64,7 @@ namespace Midalin.WRS.WRSRequestListener
 		{
 			log.Info("WRSRequestListener received request to generate: tid=" + tid  + ",tenancyCode=" + tenancyCode + ",reportID=" + reportID
 				+ ",reportPriority=" + reportPriority + ",revisionNumber=" + revisionNumber);
-			return (WRSRequestHandler.PostMessageToQueue(tid,tenancyCode,reportID,reportPriority,revisionNumber).ToString());
+			return WRSRequestHandler.PostMessageToQueue(tid,tenancyCode,reportID,reportPriority,revisionNumber).ToString();
 		}
 
 		/// <summary>
@@ -78,9 +78,7 @@ namespace Midalin.WRS.WRSRequestListener
 		[WebMethod]
 		public string CheckStatus(int tid, string tenancyCode)
 		{
-			string returnValue;
-			returnValue=	WRSRequestHandler.CheckStatus().ToString();
-			return returnValue.ToLower();
+			return WRSRequestHandler.CheckStatus().ToString().ToLower();
 		}
 
 		/// <summary>
@@ -114,14 +112,11 @@ namespace Midalin.WRS.WRSRequestListener
 		[WebMethod()]
 		public Int32 GetNumberOfMessagesinInQueue(int tid, string tenancyCode) 
 		{
-			MessageQueue objMsgQueue = null ;
-
 			try
 			{
 				if(MSMQHelper.CheckIfQueueExists("InQueueName"))
 				{
-					objMsgQueue = MSMQHelper.GetQueueRef("InQueueName");
-					return objMsgQueue.GetAllMessages().Length;
+					return MSMQHelper.GetQueueRef("InQueueName").GetAllMessages().Length;
 				}
 				log.Error("WRS InQueue not found");
 				return -1;
@@ -140,14 +135,11 @@ namespace Midalin.WRS.WRSRequestListener
 		[WebMethod()]
 		public Int32 GetNumberOfMessagesinProcQueue(int tid, string tenancyCode) 
 		{
-			MessageQueue objMsgQueue = null ;
-
 			try
 			{
 				if(MSMQHelper.CheckIfQueueExists("ProcessingQueueName"))
 				{
-					objMsgQueue = MSMQHelper.GetQueueRef("ProcessingQueueName");
-					return objMsgQueue.GetAllMessages().Length;
+					return MSMQHelper.GetQueueRef("ProcessingQueueName").GetAllMessages().Length;
 				}
 				log.Error("WRS ProcessingQueue not found");
 				return -1;

@@ -47,12 +47,11 @@ namespace Midalin.WRS.WRSRequestListener
 
 		public static bool PostMessageToQueue(int tid,string tenancyCd, int reportID, int reportPriority, int revisionNumber)
 		{
-			bool isQueuePresent=false;  
 			bool retVal=false;
 
 			if(reportID<=0)
 			{
-				log.Error("Invalid request. Report ID="+reportID+"");
+				log.Error("Invalid request. Report ID="+reportID);
 				return retVal;
 			}
 
@@ -69,10 +68,6 @@ namespace Midalin.WRS.WRSRequestListener
 			if (MSMQHelper.CheckIfQueueExists("InQueueName"))
 			{
 				if(MSMQHelper.CheckIfServiceRunning())
-				{
-					isQueuePresent=true;
-				}
-				if(isQueuePresent)
 					// send a message to Midalin WRS Service
 					retVal=MSMQHelper.SendMessageToQueue("InQueueName",new ReportMsg(tid,tenancyCd,reportID,reportPriority, revisionNumber, 0, true));
 				else 
