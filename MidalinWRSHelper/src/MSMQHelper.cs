@@ -55,16 +55,12 @@ namespace Midalin.WRS.Helper
       }
     }
 
-    public static void RemoveMessageFromQueue(string settingName, int reportID)
-    {
-      RemoveMessageFromQueue(GetQueueRef(settingName),reportID);
-    }
-
     /// <summary>
     /// Takes the first message labelled with the report id off the queue.
     /// </summary>
-    public static void RemoveMessageFromQueue(MessageQueue queue, int reportID)
+    public static void RemoveMessageFromQueue(string settingName, int reportID)
     {
+      MessageQueue queue=GetQueueRef(settingName);
       foreach(Message msg in queue.GetAllMessages())
       {
         if(msg.Label==reportID.ToString())
